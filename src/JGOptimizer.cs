@@ -80,6 +80,7 @@ namespace JGOptimizer
 			
 			// open the file
 
+			System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 			using (StreamReader sr = new StreamReader(inf,System.Text.Encoding.GetEncoding(1253)))
 			{
 			    while ((g = sr.ReadLine()) != null)
@@ -127,7 +128,7 @@ namespace JGOptimizer
 					}
 				}
 				
-				if(intext.Length > 0)
+				if(i < intext.Length)
 					sw.WriteLine(intext[intext.Length-1]);
 			}
 			
