@@ -13,19 +13,19 @@ namespace JGOptimizer
 			// Sample 1. Should produce a MOV.D:
 			// 	PUSH 0
 			// 	POP  SI
-			if(intext[i+1].Length > 4)
+			if(i+1 < intext.Length && intext[i+1].Length > 4)
 				if(intext[i+1].Substring(0,4)=="PUSH")
 			{
 					++i;
 					int d = i;
 					if(!ropt(intext[i].Substring(4)))
 					{
-						sst.Push(intext[d]);
+						sst.Insert(0, intext[d]);
 						return false;
 					}
 			}
 
-			if(intext[i+1].Length > 4)
+			if(i+1 < intext.Length && intext[i+1].Length > 4)
 			if(intext[i+1].Substring(0,3) == "POP")
 			{
 				if(sa.IndexOf('$')!=-1 && Convert.ToUInt32(sa.Substring(sa.IndexOf('$')+1,8),16) < 16)
@@ -43,7 +43,7 @@ namespace JGOptimizer
 						s = "  MOV.D " + intext[i+1].Substring(3).Trim() + "," + sa.Trim();
 				}
 				if(s!=String.Empty)
-					sst.Push(s);
+					sst.Add(s);
 				++i;
 				++cnt;
 				return true;
@@ -55,7 +55,7 @@ namespace JGOptimizer
 		public static String[] intext;
  		public static int cnt = 0,cnt2 = 0;
  		public static int i;
-		public static Stack<String> sst = new Stack<String>();
+		public static List<String> sst = new List<String>();
 		public static StreamWriter sw;
 		
 
