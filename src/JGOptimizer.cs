@@ -75,7 +75,7 @@ namespace JGOptimizer
 				return;
 			}
 
-			inf = args[0]; outf = String.Empty;
+			inf = args[0];
 			sa = new List<String>();
 			
 			// open the file
